@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CALDATO.Xamarin.Common.Xamarin
+{
+    public interface IWaitForCompletion
+    {
+        Task WaitForCompletionAsync();
+    }
+}
