@@ -4,6 +4,8 @@ using Xamarin.Forms;
 
 namespace CALDATO.Xamarin.Common.Behaviors
 {
+    using Xamarin = global::Xamarin;
+
     /// <summary>
     /// Marks a picker as required. Validity follows whether the selected item's text is non-blank.
     /// GroupBehavior must be set before the behavior is attached, or it never joins the group.

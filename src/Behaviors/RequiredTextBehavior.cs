@@ -4,6 +4,8 @@ using Xamarin.Forms;
 
 namespace CALDATO.Xamarin.Common.Behaviors
 {
+    using Xamarin = global::Xamarin;
+
     /// <summary>
     /// Marks any InputView as required. Validity follows each text change, and the field is tinted
     /// while it is empty and required.

@@ -4,6 +4,8 @@ using ZXing.Net.Mobile.Forms;
 
 namespace CALDATO.Xamarin.Common.Behaviors
 {
+    using Xamarin = global::Xamarin;
+
     /// <summary>
     /// Marks a barcode image view as required. It is valid once BarcodeValue is non-null.
     /// </summary>

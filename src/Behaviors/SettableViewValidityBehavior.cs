@@ -4,6 +4,8 @@ using ZXing.Net.Mobile.Forms;
 
 namespace CALDATO.Xamarin.Common.Behaviors
 {
+    using Xamarin = global::Xamarin;
+
     /// <summary>
     /// A validator whose state is set in code, for views with no input event to watch.
     /// </summary>

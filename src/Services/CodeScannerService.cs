@@ -78,7 +78,7 @@ namespace CALDATO.Xamarin.Common.Services {
         protected virtual async Task ScanZXingAsync() {
             Console.WriteLine("Scanning ZXing pushed");
             var scannerOverlay = new ScannerOverlay { TopText = "Hold this phone up to the login QR Code", BottomText = "Scanning will happen automatically" };
-            var options = new MobileBarcodeScanningOptions();
+            var options = new MobileBarcodeScanningOptions { PossibleFormats = PossibleFormats };
             var scanPage = new NavScannerPage(options, null, null, scannerOverlay);
             scanPage.OnScanResult += (result) => {
                 scanPage.IsScanning = false; // stop further callbacks

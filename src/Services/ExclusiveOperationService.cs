@@ -1,4 +1,4 @@
-using Cleary.AsyncExtensions;
+using Nito.AsyncEx;
 
 namespace CALDATO.Xamarin.Common.Services;
 

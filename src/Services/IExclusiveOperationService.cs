@@ -1,4 +1,4 @@
-using Cleary.AsyncExtensions;
+using Nito.AsyncEx;
 using System;
 
 namespace CALDATO.Xamarin.Common.Services

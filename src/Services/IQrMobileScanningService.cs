@@ -6,7 +6,8 @@ namespace CALDATO.Xamarin.Common.Services
     {
         AVScanner,
         MobileScanner,
-        ZXingScanner
+        ZXingScanner,
+        ZXingNoBlackBoxScanner
     }
 
     public interface IQrMobileScanningService

@@ -4,6 +4,15 @@ public class Logging : ILogging
 {
     private IAppState _appState;
 
+    /// <summary>
+    /// Starts AppCenter once, before the first event, with this library's per-platform keys.
+    /// </summary>
+    static Logging()
+    {
+        Microsoft.AppCenter.AppCenter.Start($"android={CommonConstants.AppCenterAndroid};ios={CommonConstants.AppCenteriOS};uwp={CommonConstants.AppCenterUWP}",
+            typeof(Analytics.Analytics), typeof(Crashes.Crashes));
+    }
+
     public Logging()
     {
         _appState = DependencyService.Get<IAppState>();

@@ -78,8 +78,8 @@ namespace CALDATO.Xamarin.Common.Utils
                      e.Message.EndsWith("status code NotFound")))
                     throw;
 
-                Logging.LogException(e, value: $"GraphQLUtil.SendMutationAsync {e.Message}",
-                    parameterHash: e.ExDict(url, command, stopwatch));
+                Logging.LogException(e, message: $"GraphQLUtil.SendMutationAsync {e.Message}",
+                    dict: e.ExDict(url, command, stopwatch));
 
                 throw;
             }
@@ -89,12 +89,12 @@ namespace CALDATO.Xamarin.Common.Utils
                 if (e.Message.Contains("An error occurred while sending the request.") &&
                     e.InnerException != null && e.InnerException.Message.Contains(
                         "The server returned an invalid or unrecognized response."))
-                    Logging.LogEvent(AppLogLevel.Error, value: $"GraphQLUtil.SendMutationAsync {e.Message}",
-                        parameterHash: e.ExDict(url, command, stopwatch, allowNonSbException: true));
+                    Logging.LogEvent(AppLogLevel.Error, message: $"GraphQLUtil.SendMutationAsync {e.Message}",
+                        dict: e.ExDict(url, command, stopwatch));
                 else
                 {
-                    Logging.LogException(e, value: $"GraphQLUtil.SendMutationAsync {e.Message}",
-                        parameterHash: e.ExDict(url, command, stopwatch));
+                    Logging.LogException(e, message: $"GraphQLUtil.SendMutationAsync {e.Message}",
+                        dict: e.ExDict(url, command, stopwatch));
 
                     throw;
                 }
@@ -103,21 +103,21 @@ namespace CALDATO.Xamarin.Common.Utils
             {
                 // when response comes from Cloudflare?
                 if (e.Message.Contains("The server returned an invalid or unrecognized response."))
-                    Logging.LogEvent(AppLogLevel.Error, value: $"GraphQLUtil.SendMutationAsync {e.Message}",
-                        parameterHash: e.ExDict(url, command, stopwatch, allowNonSbException: true));
+                    Logging.LogEvent(AppLogLevel.Error, message: $"GraphQLUtil.SendMutationAsync {e.Message}",
+                        dict: e.ExDict(url, command, stopwatch));
                 else
                 {
-                    Logging.LogException(e, value: $"GraphQLUtil.SendMutationAsync {e.Message}",
-                        parameterHash: e.ExDict(url, command, stopwatch));
+                    Logging.LogException(e, message: $"GraphQLUtil.SendMutationAsync {e.Message}",
+                        dict: e.ExDict(url, command, stopwatch));
 
                     throw;
                 }
             }
             catch (Exception ex)
             {
-                // Only unexpected exception types are logged with report: true.
-                Logging.LogException(ex, value: $"GraphQLUtil.SendMutationAsync {ex.Message}",
-                    parameterHash: ex.ExDict(url, command, stopwatch), report: true);
+                // Only unexpected exception types are logged with toString: true.
+                Logging.LogException(ex, message: $"GraphQLUtil.SendMutationAsync {ex.Message}",
+                    dict: ex.ExDict(url, command, stopwatch), toString: true);
 
                 throw;
             }
@@ -173,8 +173,8 @@ namespace CALDATO.Xamarin.Common.Utils
                                                                 e.Message.EndsWith("status code NotFound")))
                     throw;
 
-                Logging.LogException(e, value: $"GraphQLUtil.SendQueryAsync {e.Message}",
-                    parameterHash: e.ExDict(url, query, stopwatch));
+                Logging.LogException(e, message: $"GraphQLUtil.SendQueryAsync {e.Message}",
+                    dict: e.ExDict(url, query, stopwatch));
 
                 throw;
             }
@@ -184,12 +184,12 @@ namespace CALDATO.Xamarin.Common.Utils
                 if (e.Message.Contains("An error occurred while sending the request.") &&
                     e.InnerException != null && e.InnerException.Message.Contains(
                         "The server returned an invalid or unrecognized response."))
-                    Logging.LogEvent(AppLogLevel.Error, value: $"GraphQLUtil.SendQueryAsync {e.Message}",
-                        parameterHash: e.ExDict(url, query, stopwatch, allowNonSbException: true));
+                    Logging.LogEvent(AppLogLevel.Error, message: $"GraphQLUtil.SendQueryAsync {e.Message}",
+                        dict: e.ExDict(url, query, stopwatch));
                 else
                 {
-                    Logging.LogException(e, value: $"GraphQLUtil.SendQueryAsync {e.Message}",
-                        parameterHash: e.ExDict(url, query, stopwatch));
+                    Logging.LogException(e, message: $"GraphQLUtil.SendQueryAsync {e.Message}",
+                        dict: e.ExDict(url, query, stopwatch));
 
                     throw;
                 }
@@ -198,12 +198,12 @@ namespace CALDATO.Xamarin.Common.Utils
             {
                 // when response comes from Cloudflare?
                 if (e.Message.Contains("The server returned an invalid or unrecognized response."))
-                    Logging.LogEvent(AppLogLevel.Error, value: $"GraphQLUtil.SendQueryAsync {e.Message}",
-                        parameterHash: e.ExDict(url, query, stopwatch, allowNonSbException: true));
+                    Logging.LogEvent(AppLogLevel.Error, message: $"GraphQLUtil.SendQueryAsync {e.Message}",
+                        dict: e.ExDict(url, query, stopwatch));
                 else
                 {
-                    Logging.LogException(e, value: $"GraphQLUtil.SendQueryAsync {e.Message}",
-                        parameterHash: e.ExDict(url, query, stopwatch));
+                    Logging.LogException(e, message: $"GraphQLUtil.SendQueryAsync {e.Message}",
+                        dict: e.ExDict(url, query, stopwatch));
 
                     throw;
                 }

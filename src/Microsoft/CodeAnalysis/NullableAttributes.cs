@@ -43,6 +43,11 @@ namespace System.Runtime.CompilerServices
     internal sealed partial class NullableAttribute : Attribute
     {
         /// <summary>
+        /// Flags specifying metadata related to nullable reference types.
+        /// </summary>
+        public readonly byte[] NullableFlags;
+
+        /// <summary>
         /// Initializes the attribute with the specified
         /// nullability flags.
         /// </summary>
@@ -82,6 +87,11 @@ namespace System.Runtime.CompilerServices
         Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        /// <summary>
+        /// Flag specifying metadata related to nullable reference types.
+        /// </summary>
+        public readonly byte Flag;
+
         /// <summary>
         /// Initializes the attribute with the specified default
         /// nullability context.
