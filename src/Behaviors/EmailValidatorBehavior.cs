@@ -36,7 +36,7 @@ namespace CALDATO.Xamarin.Common.Behaviors
             // IgnoreCase lets upper-case letters pass the [a-z] classes. A match that runs past
             // 250 ms throws RegexMatchTimeoutException instead of returning false.
             IsValid = Regex.IsMatch(text, emailRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
-           ((InputView)sender).TextColor = IsValid ? Color.Default : SBColor.InvalidInputTextColor;
+           ((InputView)sender).TextColor = IsValid ? Color.Default : InvalidColor;
            ((InputView)sender).BackgroundColor = (text.Length > 0 || IsOptional) ? Color.Transparent : RequiredColor;
             if (GroupBehavior != null)
             {
