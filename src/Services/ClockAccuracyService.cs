@@ -17,7 +17,10 @@ namespace CALDATO.Xamarin.Common.Services {
         protected readonly ILogging _logging;
         protected readonly IExclusiveOperationService _exclusiveOperationService;
 
-        const string timeUrl = "https://worldtimeapi.org/api/ip";
+        /// <summary>
+        /// The world time API's address; a setting, so that a run can point it elsewhere.
+        /// </summary>
+        public static string TimeUrl { get; set; } = "https://worldtimeapi.org/api/ip";
 
         private DateTime _lastSampleTime;
         public DateTime LastSampleTime {
@@ -62,14 +65,14 @@ namespace CALDATO.Xamarin.Common.Services {
                     // The concurrent-operation scope covers only the GET, not the parsing that
                     // follows.
                     using (await _exclusiveOperationService.ConcurrentOperationAsync())
-                        response = await client.GetAsync(timeUrl);
+                        response = await client.GetAsync(TimeUrl);
                 } catch (TaskCanceledException tce) {
                     _logging.LogException(tce, $"{GetType().Name}.CheckExternalTimeAsync call" +
-                        $" canceled after {timer.ElapsedMilliseconds}ms", tce.ExDict(timeUrl, null, timer));
+                        $" canceled after {timer.ElapsedMilliseconds}ms", tce.ExDict(TimeUrl, null, timer));
                     return;
                 } catch (HttpRequestException hre) {
                     _logging.LogException(hre, $"{GetType().Name}.CheckExternalTimeAsync had http" +
-                        $" request exception after {timer.ElapsedMilliseconds}ms", hre.ExDict(timeUrl, null, timer));
+                        $" request exception after {timer.ElapsedMilliseconds}ms", hre.ExDict(TimeUrl, null, timer));
                     return;
                 }
 #pragma warning restore CA1835
