@@ -20,6 +20,8 @@ namespace Plugin.Fingerprint
         public bool ScreenLockSet { get; set; }
         /// <summary>What the user does at the next prompt.</summary>
         public FingerprintAuthenticationResultStatus UserAction { get; set; } = FingerprintAuthenticationResultStatus.Succeeded;
+        /// <summary>Completes when the user acts at the prompt; by default at once.</summary>
+        public Task UserActed { get; set; } = Task.CompletedTask;
         public AuthenticationRequestConfiguration LastRequest { get; private set; }
 
         public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false)
@@ -30,7 +32,7 @@ namespace Plugin.Fingerprint
         public async Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
         {
             LastRequest = authRequestConfig;
-            await Task.Yield();
+            await UserActed;
             cancellationToken.ThrowIfCancellationRequested();
             return new FingerprintAuthenticationResult { Status = UserAction };
         }
