@@ -84,7 +84,7 @@ namespace ExifLibrary
 
 namespace Plugin.Media.Abstractions
 {
-    public class MediaFile : IDisposable
+    public class MediaFile
     {
         public MediaFile(string path)
         {
@@ -104,10 +104,6 @@ namespace Plugin.Media.Abstractions
             image.SaveAsJpeg(stream);
             stream.Position = 0;
             return stream;
-        }
-
-        public void Dispose()
-        {
         }
     }
 }
