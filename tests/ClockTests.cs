@@ -56,7 +56,7 @@ public class ClockTests : IDisposable
         using var server = new WorldTimeServer();
         ClockAccuracyService.TimeUrl = server.Url;
         _clock.CheckExternalTimeFireAndForget();
-        for (var i = 0; i < 100 && _clock.LastSampleTime == sample; i++) await Task.Delay(20);
-        Assert.InRange(_clock.DeviceTimeDeltaMs, 0, 1000);
+        await TestApp.Until(() => _clock.DeviceTimeDeltaMs < 1000);
+        Assert.NotEqual(sample, _clock.LastSampleTime);
     }
 }

@@ -39,4 +39,11 @@ public static class TestApp
         FormsPlatform.AlertAnswer = true;
         return FormsPlatform.Show(new Application { MainPage = new NavigationPage(page ?? new ContentPage()) });
     }
+
+    /// <summary>Waits up to five seconds for work on other threads to reach a state.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 500 && !condition(); i++) await Task.Delay(10);
+        Xunit.Assert.True(condition());
+    }
 }

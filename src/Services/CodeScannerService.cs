@@ -53,7 +53,7 @@ namespace CALDATO.Xamarin.Common.Services {
             var busyIndicator = Page as IWaitIndicator;
             // The wait indicator is shown only when waiting for completion, and is keyed by class
             // name so the matching pop removes it.
-            if (busyIndicator != null && waitForScanCompletion) await busyIndicator.WaitIndicator.PushAsync(nameof(CodeScannerService), false);
+            if (busyIndicator != null && waitForScanCompletion) await busyIndicator.WaitIndicator.PushAsync(nameof(CodeScannerService));
             _logging.LogEvent(AppLogLevel.Info, $"{GetType().Name}.ScanAsync start {ScannerImpl} scan");
             // pushing async causes a delay in showing the scanning page, negligible in ZXing
             switch (ScannerImpl){
