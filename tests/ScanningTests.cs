@@ -64,13 +64,16 @@ public class ScanningTests
     }
 
     [Fact]
-    public async Task ModalScanPagesAndOtherFormatsAreLeftAlone()
+    public async Task ModalScanIgnoresOtherFormatsAndIsCancelled()
     {
-        await Service(ScannerImpl.ZXingScanner, modal: true).ScanAsync();
+        var service = Service(ScannerImpl.ZXingScanner, modal: true);
+        await service.ScanAsync();
         var scanPage = Assert.IsType<NavScannerPage>(_app.MainPage.Navigation.ModalStack.Single());
         var ean = new BarcodeWriterPixelData { Format = BarcodeFormat.EAN_13, Options = { Width = 200, Height = 100 } }.Write("5901234123457");
         Assert.Null(scanPage.Present(ean.Pixels, ean.Width, ean.Height));
         Assert.Empty(_handled);
+        await service.CancelScanAsync();
+        Assert.Empty(_app.MainPage.Navigation.ModalStack);
     }
 
     [Fact]

@@ -154,7 +154,7 @@ namespace CALDATO.Xamarin.Common.Services {
         }
 
         private Task RestartScanAsync() {
-            var stack = Page.Navigation.NavigationStack;
+            var stack = Modal ? Page.Navigation.ModalStack : Page.Navigation.NavigationStack;
             switch (ScannerImpl){
                 case ScannerImpl.AVScanner:
                     // Acts only when the scanner page is on top of the stack; otherwise nothing
@@ -180,7 +180,7 @@ namespace CALDATO.Xamarin.Common.Services {
         }
 
         public async Task CancelScanAsync() {
-            var stack = Page.Navigation.NavigationStack;
+            var stack = Modal ? Page.Navigation.ModalStack : Page.Navigation.NavigationStack;
             switch (ScannerImpl){
                 case ScannerImpl.AVScanner:
                     // Pops only when the scanner page is on top, so other pages are never removed.
