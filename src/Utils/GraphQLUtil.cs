@@ -210,7 +210,7 @@ namespace CALDATO.Xamarin.Common.Utils
             }
             catch (Exception ex)
             {
-                // Positional arguments here: the second one is report, set to true as in the
+                // Positional arguments here: the second one is toString, set to true as in the
                 // mutation path.
                 Logging.LogException(ex, true, $"GraphQLUtil.SendQueryAsync {ex.Message}",
                     ex.ExDict(url, query, stopwatch));

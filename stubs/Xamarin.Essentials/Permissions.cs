@@ -14,7 +14,7 @@ namespace Xamarin.Essentials
         Restricted = 4
     }
 
-    public static partial class Permissions
+    public static class Permissions
     {
         public abstract class BasePermission
         {
