@@ -31,14 +31,12 @@ namespace GraphQL
 
     public interface IGraphQLResponse
     {
-        object Data { get; }
-        GraphQLError[] Errors { get; set; }
+        GraphQLError[] Errors { get; }
     }
 
     public class GraphQLResponse<T> : IGraphQLResponse
     {
         public T Data { get; set; }
-        object IGraphQLResponse.Data => Data;
         public GraphQLError[] Errors { get; set; }
     }
 }
@@ -74,15 +72,10 @@ namespace GraphQL.Client.Http
 
     public class GraphQLHttpRequestException : Exception
     {
-        public GraphQLHttpRequestException(HttpStatusCode statusCode, string content)
+        public GraphQLHttpRequestException(HttpStatusCode statusCode)
             : base($"The HTTP request failed with status code {statusCode}")
         {
-            StatusCode = statusCode;
-            Content = content;
         }
-
-        public HttpStatusCode StatusCode { get; }
-        public string Content { get; }
     }
 
     public class GraphQLHttpClient : IGraphQLClient, IDisposable
@@ -109,9 +102,9 @@ namespace GraphQL.Client.Http
             var body = JsonConvert.SerializeObject(request, _serializer.JsonSerializerSettings);
             using var content = new StringContent(body, Encoding.UTF8, "application/json");
             using var response = await _httpClient.PostAsync(_options.EndPoint, content, cancellationToken);
-            var text = await response.Content.ReadAsStringAsync();
             if (!response.IsSuccessStatusCode)
-                throw new GraphQLHttpRequestException(response.StatusCode, text);
+                throw new GraphQLHttpRequestException(response.StatusCode);
+            var text = await response.Content.ReadAsStringAsync();
             var serializer = JsonSerializer.Create(_serializer.JsonSerializerSettings);
             var answer = JObject.Parse(text);
             return new GraphQLResponse<T>

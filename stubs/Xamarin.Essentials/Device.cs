@@ -62,7 +62,6 @@ namespace Xamarin.Essentials
         public static DevicePlatform Android { get; } = new DevicePlatform("Android");
         public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
 
-        public static DevicePlatform Create(string devicePlatform) => new DevicePlatform(devicePlatform);
         public bool Equals(DevicePlatform other) => _devicePlatform == other._devicePlatform;
         public override bool Equals(object obj) => obj is DevicePlatform other && Equals(other);
         public override int GetHashCode() => _devicePlatform?.GetHashCode() ?? 0;
@@ -78,9 +77,6 @@ namespace Xamarin.Essentials
         private DeviceIdiom(string deviceIdiom) => _deviceIdiom = deviceIdiom;
 
         public static DeviceIdiom Phone { get; } = new DeviceIdiom("Phone");
-        public static DeviceIdiom Tablet { get; } = new DeviceIdiom("Tablet");
-
-        public static DeviceIdiom Create(string deviceIdiom) => new DeviceIdiom(deviceIdiom);
         public bool Equals(DeviceIdiom other) => _deviceIdiom == other._deviceIdiom;
         public override bool Equals(object obj) => obj is DeviceIdiom other && Equals(other);
         public override int GetHashCode() => _deviceIdiom?.GetHashCode() ?? 0;
