@@ -23,10 +23,12 @@ public class ClockTests : IDisposable
     [Fact]
     public async Task SampleAgainstAServerFiveSecondsBehind()
     {
+        var before = DateTime.UtcNow;
         await _clock.CheckExternalTimeAsync();
-        Assert.InRange((DateTime.UtcNow.AddSeconds(-5) - _clock.LastSampleTime).TotalMilliseconds, 0, 1000);
-        Assert.InRange(_clock.DeviceTimeDeltaMs, 5000, 6000);
-        Assert.InRange(_clock.SecsSinceSample, 5, 6);
+        var elapsed = DateTime.UtcNow - before;
+        Assert.InRange(_clock.LastSampleTime, before.AddSeconds(-5).AddMilliseconds(-1), before.Add(elapsed).AddSeconds(-5));
+        Assert.InRange(_clock.DeviceTimeDeltaMs, 4999, 5001 + (long)elapsed.TotalMilliseconds);
+        Assert.InRange(_clock.SecsSinceSample, 5, 6 + (long)(DateTime.UtcNow - before).TotalSeconds);
     }
 
     [Fact]
