@@ -1,6 +1,6 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
+using CALDATO.Xamarin.Common.StandIns;
 using CALDATO.Xamarin.Common.Utils;
 using GraphQL;
 using GraphQL.Client.Http;
@@ -33,10 +33,7 @@ public sealed class GraphQLEndpoint : IDisposable
 
     public GraphQLEndpoint()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/graphql/";
-        probe.Stop();
+        Url = $"http://127.0.0.1:{WorldTimeServer.FreePort()}/graphql/";
         _listener.Prefixes.Add(Url);
         _listener.Start();
         _ = Task.Run(async () =>

@@ -49,7 +49,8 @@ namespace CALDATO.Xamarin.Common.StandIns
             }
         }
 
-        private static int FreePort()
+        /// <summary>A loopback port that is free now.</summary>
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

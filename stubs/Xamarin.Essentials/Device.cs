@@ -12,16 +12,16 @@ namespace Xamarin.Essentials
     /// <summary>The state of the one device behind this build; a run sets it.</summary>
     public static class StandInDevice
     {
-        public static DeviceType DeviceType { get; set; } = DeviceType.Physical;
-        public static DevicePlatform Platform { get; set; } = DevicePlatform.Android;
-        public static DeviceIdiom Idiom { get; set; } = DeviceIdiom.Phone;
+        public static DeviceType DeviceType { get; set; }
+        public static DevicePlatform Platform { get; set; }
+        public static DeviceIdiom Idiom { get; set; }
 
         /// <summary>What the location permission answers now, and what it answers when requested.</summary>
-        public static PermissionStatus LocationPermission { get; set; } = PermissionStatus.Granted;
-        public static PermissionStatus LocationPermissionAnswer { get; set; } = PermissionStatus.Granted;
+        public static PermissionStatus LocationPermission { get; set; }
+        public static PermissionStatus LocationPermissionAnswer { get; set; }
         public static int LocationPermissionRequests { get; set; }
 
-        public static bool LocationServicesOn { get; set; } = true;
+        public static bool LocationServicesOn { get; set; }
         /// <summary>The device's position: the fix it takes when asked; null when it has none.</summary>
         public static Location Position { get; set; }
         /// <summary>The fix it took last, given without asking; null when it has none.</summary>
@@ -33,6 +33,9 @@ namespace Xamarin.Essentials
         /// <summary>The places geocoding knows; the nearest to the location asked is answered.</summary>
         public static List<Placemark> Places { get; } = new List<Placemark>();
 
+        static StandInDevice() => Reset();
+
+        /// <summary>Back to a physical Android phone with location on and granted, and no position or places.</summary>
         public static void Reset()
         {
             DeviceType = DeviceType.Physical;
