@@ -113,23 +113,35 @@ public class ScanningTests
     }
 
     [Fact]
-    public async Task WaitingScanKeepsTheWaitIndicatorOnUntilComplete()
+    public async Task WaitingScanTurnsTheWaitIndicatorOffUntilTheScannerPageGoes()
     {
-        var service = Service(ScannerImpl.AVScanner);
+        var modalStack = _app.MainPage.Navigation.ModalStack;
+        var service = Service(ScannerImpl.AVScanner, modal: true);
         var scanning = service.ScanAsync(waitForScanCompletion: true);
-        Assert.IsType<BusyOverlayPage>(Assert.Single(_app.MainPage.Navigation.ModalStack));
+        var scanPage = Assert.IsType<AVScannerPage>(Assert.Single(modalStack));
+        scanPage.ScannerView.Present(Qr.Pixels, Qr.Width, Qr.Height);
+        await _handling.Task;
+        Assert.IsType<BusyOverlayPage>(modalStack.Last());
+        _release.SetResult();
+        await TestApp.Until(() => !scanPage.ScannerView.IsScanning);
+        Assert.Same(scanPage, Assert.Single(modalStack));
         Assert.False(scanning.IsCompleted);
         await service.CancelScanAsync();
         await scanning;
-        Assert.Empty(_app.MainPage.Navigation.ModalStack);
+        Assert.Empty(modalStack);
 
+        var busy = ((IWaitIndicator)_page).WaitIndicator;
+        await busy.PushAsync("loading");
         var zxing = Service(ScannerImpl.ZXingScanner);
         scanning = zxing.ScanAsync(waitForScanCompletion: true);
+        Assert.Empty(modalStack);
         await zxing.CancelScanAsync();
         Assert.False(scanning.IsCompleted);
         ((INotifyComplete)zxing).NotifyComplete();
         await scanning;
-        Assert.Empty(_app.MainPage.Navigation.ModalStack);
+        Assert.IsType<BusyOverlayPage>(Assert.Single(modalStack));
+        await busy.PopAsync("loading");
+        Assert.Empty(modalStack);
     }
 
     [Fact]

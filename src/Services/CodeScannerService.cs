@@ -51,9 +51,9 @@ namespace CALDATO.Xamarin.Common.Services {
             // satisfying this wait.
             CompletionSemaphore = new SemaphoreSlim(0, 1);
             var busyIndicator = Page as IWaitIndicator;
-            // The wait indicator is shown only when waiting for completion, and is keyed by class
-            // name so the matching pop removes it.
-            if (busyIndicator != null && waitForScanCompletion) await busyIndicator.WaitIndicator.PushAsync(nameof(CodeScannerService));
+            // When waiting for completion, a non-busy entry keyed by class name turns any busy
+            // indicator off while the scanner is up; the matching pop brings back what was there.
+            if (busyIndicator != null && waitForScanCompletion) await busyIndicator.WaitIndicator.PushAsync(nameof(CodeScannerService), false);
             _logging.LogEvent(AppLogLevel.Info, $"{GetType().Name}.ScanAsync start {ScannerImpl} scan");
             // pushing async causes a delay in showing the scanning page, negligible in ZXing
             switch (ScannerImpl){
