@@ -108,8 +108,9 @@ public class GraphQLTests : IDisposable
         Assert.Equal(("Not allowed", "Second", _endpoint.Url), (dict["Errors[0].Message"], dict["Errors[1].Message"], dict["URL"]));
         Assert.Equal(nameof(ErrorsAndDynamicFieldsAreRead), dict["Calling Method"]);
 
-        _endpoint.Answer = "{\"data\":{\"name\":\"Ada\",\"blank\":\"\"}}";
-        var response = await GraphQLUtil.SendQueryAsync<object>(_endpoint.Url, "query{name blank}");
+        _endpoint.Answer = "{\"data\":{\"name\":\"Ada\",\"blank\":\"\",\"when\":\"2026-12-13T10:00:00Z\"}}";
+        var response = await GraphQLUtil.SendQueryAsync<object>(_endpoint.Url, "query{name blank when}");
+        Assert.Equal("2026-12-13T10:00:00Z", response.AsString("when"));
         Assert.Equal("Ada", (string)response.DynamicOrNull("name"));
         Assert.Null(response.DynamicOrNull("blank"));
         Assert.Null(response.DynamicOrNull("missing"));

@@ -1,6 +1,7 @@
 // Stand-in for GraphQL.Client (with .Http, .Abstractions and .Serializer.Newtonsoft), which the
 // registry does not serve. It does the real work: it POSTs {"query", "variables"} as JSON with the
-// HttpClient it is given and reads the answer's data and errors with Newtonsoft.Json.
+// HttpClient it is given and reads the answer's data and errors with Newtonsoft.Json, through the
+// serializer settings it is given.
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -106,7 +107,7 @@ namespace GraphQL.Client.Http
                 throw new GraphQLHttpRequestException(response.StatusCode);
             var text = await response.Content.ReadAsStringAsync();
             var serializer = JsonSerializer.Create(_serializer.JsonSerializerSettings);
-            var answer = JObject.Parse(text);
+            var answer = serializer.Deserialize<JObject>(new JsonTextReader(new StringReader(text)));
             return new GraphQLResponse<T>
             {
                 Data = answer["data"] is JToken data && data.Type != JTokenType.Null ? data.ToObject<T>(serializer) : default,
