@@ -21,11 +21,13 @@ public class LocationTests
     public LocationTests()
     {
         TestApp.Start(_page);
+        StandInDevice.Position = new Location(52.52, 13.40) { Accuracy = 20 };
+        Analytics.Events.Clear();
         _service = new GeoLocationService();
-        Thread.Sleep(100);
+        SpinWait.SpinUntil(() => !Analytics.Events.IsEmpty, 5000);
+        StandInDevice.LocationRequests = 0;
         Analytics.Events.Clear();
         Crashes.Errors.Clear();
-        StandInDevice.Position = new Location(52.52, 13.40) { Accuracy = 20 };
         StandInDevice.Places.Add(new Placemark { Location = new Location(52.5, 13.4), Locality = "Berlin", AdminArea = "Berlin State" });
         StandInDevice.Places.Add(new Placemark { Location = new Location(48.1, 11.6), Locality = "Munich", AdminArea = "Bavaria" });
     }
@@ -33,6 +35,7 @@ public class LocationTests
     [Fact]
     public async Task CurrentPositionIsFoundAndNamed()
     {
+        Assert.Equal(52.52, _service.CurrentLocation?.Latitude);
         var location = await _service.GetCurrentLocationAsync();
         Assert.Equal((52.52, 13.40), (location.Latitude, location.Longitude));
         Assert.Same(location, _service.CurrentLocation);

@@ -108,6 +108,11 @@ public class GraphQLTests : IDisposable
         Assert.Equal(("Not allowed", "Second", _endpoint.Url), (dict["Errors[0].Message"], dict["Errors[1].Message"], dict["URL"]));
         Assert.Equal(nameof(ErrorsAndDynamicFieldsAreRead), dict["Calling Method"]);
 
+        _endpoint.Answer = "{\"data\":{\"user\":{\"name\":\"Ada\"}},\"errors\":[]}";
+        Assert.Equal("Ada", (await GraphQLUtil.SendQueryAsync<UserData>(_endpoint.Url, "query{user{name}}")).Data.User.Name);
+        Assert.Equal("Ada", (await GraphQLUtil.SendMutationAsync<UserData>(_endpoint.Url, "mutation{user{name}}")).Data.User.Name);
+        Assert.Empty(Crashes.Errors);
+
         _endpoint.Answer = "{\"data\":{\"name\":\"Ada\",\"blank\":\"\",\"when\":\"2026-12-13T10:00:00Z\"}}";
         var response = await GraphQLUtil.SendQueryAsync<object>(_endpoint.Url, "query{name blank when}");
         Assert.Equal("2026-12-13T10:00:00Z", response.AsString("when"));

@@ -46,12 +46,13 @@ public class LoggingTests
         var sent = Assert.Single(Analytics.Events);
         Assert.Equal(TestAppState.InstallId.ToString(), sent.Properties["InstallId"]);
         Assert.Equal("v", sent.Properties["k"]);
-        Assert.Throws<ArgumentException>(() => _logging.LogEvent(AppLogLevel.Warn, "again", dict));
+        _logging.LogEvent(AppLogLevel.Warn, "again", dict);
+        Assert.Equal(2, Analytics.Events.Count);
 
         Environment.SetEnvironmentVariable("XAMARIN_TEST_CLOUD", "1");
         try { _logging.LogEvent(AppLogLevel.Warn, "cloud", new Dictionary<string, string>()); }
         finally { Environment.SetEnvironmentVariable("XAMARIN_TEST_CLOUD", null); }
-        Assert.Single(Analytics.Events);
+        Assert.Equal(2, Analytics.Events.Count);
     }
 
     [Fact]

@@ -113,6 +113,29 @@ public class ScanningTests
     }
 
     [Fact]
+    public async Task ModalAVScanErrorRestartsOrCancelsTheScanner()
+    {
+        var modalStack = _app.MainPage.Navigation.ModalStack;
+        var service = Service(ScannerImpl.AVScanner, modal: true);
+        await service.ScanAsync();
+        var scanPage = Assert.IsType<AVScannerPage>(Assert.Single(modalStack));
+        foreach (var retry in new[] { true, false })
+        {
+            _handling = new();
+            _release = new();
+            scanPage.ScannerView.Present(Qr.Pixels, Qr.Width, Qr.Height);
+            await _handling.Task;
+            FormsPlatform.AlertAnswer = retry;
+            await service.ReportScanErrorAndHandleResponse("Bad code", "Try again?", "Yes", "No");
+            _release.SetResult();
+            await TestApp.Until(() => modalStack.LastOrDefault() is not BusyOverlayPage);
+            await Task.Delay(50);
+            Assert.Equal(retry, scanPage.ScannerView.IsScanning);
+        }
+        Assert.Empty(modalStack);
+    }
+
+    [Fact]
     public async Task WaitingScanTurnsTheWaitIndicatorOffUntilTheScannerPageGoes()
     {
         var modalStack = _app.MainPage.Navigation.ModalStack;
@@ -171,6 +194,12 @@ public class ScanningTests
         Assert.True(indicator.IsRunning);
         await spinner.PopAsync("deferred");
         Assert.Equal((3, 3), (pushes, pops));
+
+        var bare = new BusySpinner(indicator = new ActivityIndicator());
+        await bare.PushAsync();
+        Assert.Equal((true, 1.5), (indicator.IsRunning, indicator.Scale));
+        await bare.PopAsync();
+        Assert.Equal((false, 0.0), (indicator.IsRunning, indicator.HeightRequest));
 
         var popup = new BusyPopup(() => pushes++, () => pops++);
         await popup.PushAsync();

@@ -67,11 +67,13 @@ public class FieldValidationTests
         Assert.Equal(Color.Default, email.TextColor);
         email.Text = "";
         Assert.Equal(Color.Yellow, email.BackgroundColor);
+        email.Text = null;
+        Assert.False(emailBehavior.IsValid);
         Assert.Equal(new[] { true, false }, _validator.Changes);
 
         var phone = new Entry();
         var phoneBehavior = Attach<PhoneNumberValidatorBehavior>(phone, new PhoneNumberValidatorBehavior { IsRequired = false, RequiredColor = Color.Yellow });
-        foreach (var (text, valid) in new[] { ("+1 (555) 123-4567", true), ("555.123.4567", false), ("1234", false), ("", false) })
+        foreach (var (text, valid) in new[] { ("+1 (555) 123-4567", true), ("555.123.4567", false), ("1234", false), ("", false), (null, false) })
         {
             phone.Text = text;
             Assert.Equal(valid, phoneBehavior.IsValid);
@@ -186,6 +188,8 @@ public class FieldValidationTests
         Assert.Equal("abc", limited.Text);
         limited.Text = "ab";
         Assert.Equal("ab", limited.Text);
+        limited.Text = null;
+        Assert.Null(limited.Text);
     }
 
     [Fact]

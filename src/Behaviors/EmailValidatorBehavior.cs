@@ -32,7 +32,7 @@ namespace CALDATO.Xamarin.Common.Behaviors
         private void HandleTextChanged(object sender, TextChangedEventArgs e)
         {
             // Leading and trailing spaces do not fail the match, but the field text keeps them.
-            var text = e.NewTextValue.Trim();          
+            var text = e.NewTextValue?.Trim() ?? string.Empty;          
             // IgnoreCase lets upper-case letters pass the [a-z] classes. A match that runs past
             // 250 ms throws RegexMatchTimeoutException instead of returning false.
             IsValid = Regex.IsMatch(text, emailRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));

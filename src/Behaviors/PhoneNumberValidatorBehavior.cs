@@ -33,7 +33,7 @@ namespace CALDATO.Xamarin.Common.Behaviors
             // Only spaces, dashes and parentheses are stripped. "+1 (555) 123-4567" becomes
             // "+15551234567", which has 11 digits and matches. Dots or other separators stay in
             // and fail the match.
-            var text = e.NewTextValue.Trim().Replace(" ", "").Replace("-", "").Replace("(", "").Replace(")", "");
+            var text = (e.NewTextValue ?? string.Empty).Trim().Replace(" ", "").Replace("-", "").Replace("(", "").Replace(")", "");
             IsValid = Regex.IsMatch(text, phoneNumberRegex);
             ((InputView)sender).TextColor = IsValid ? Color.Default : InvalidColor;
             ((InputView)sender).BackgroundColor = (text.Length > 0 || IsOptional) ? Color.Transparent : RequiredColor;

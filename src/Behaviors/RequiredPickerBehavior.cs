@@ -45,7 +45,7 @@ namespace CALDATO.Xamarin.Common.Behaviors
             // With no selection, SelectedItem is null and the ?. yields null, so the picker counts
             // as invalid.
             IsValid = !String.IsNullOrWhiteSpace(((Picker)sender).SelectedItem?.ToString());
-            ((Xamarin.Forms.Picker)sender).BackgroundColor = Color.Transparent;
+            ((Xamarin.Forms.Picker)sender).BackgroundColor = IsValid || IsOptional ? Color.Transparent : RequiredColor;
             GroupBehavior?.Update(this);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CALDATO.Xamarin.Common.Helpers;
@@ -157,9 +158,9 @@ namespace CALDATO.Xamarin.Common.Services {
             var stack = Modal ? Page.Navigation.ModalStack : Page.Navigation.NavigationStack;
             switch (ScannerImpl){
                 case ScannerImpl.AVScanner:
-                    // Acts only when the scanner page is on top of the stack; otherwise nothing
-                    // changes.
-                    if (stack[stack.Count - 1] is AVScannerPage avScannerPage){
+                    // Acts only when the scanner page is on top of the stack, below any busy overlay
+                    // shown while a result is handled; otherwise nothing changes.
+                    if (stack.LastOrDefault(p => !(p is BusyOverlayPage)) is AVScannerPage avScannerPage){
                         avScannerPage.ScannerView.IsScanning = true;
                         // RestartScan stays true for later results until the next
                         // ScanAVCaptureAsync resets it.
@@ -183,7 +184,9 @@ namespace CALDATO.Xamarin.Common.Services {
             var stack = Modal ? Page.Navigation.ModalStack : Page.Navigation.NavigationStack;
             switch (ScannerImpl){
                 case ScannerImpl.AVScanner:
-                    // Pops only when the scanner page is on top, so other pages are never removed.
+                    // The busy overlay shown while a result is handled goes first. Pops only when the
+                    // scanner page is then on top, so other pages are never removed.
+                    await BusyOverlayPage.TurnOffAsync();
                     if (stack[stack.Count - 1] is AVScannerPage avScannerPage)
                         await NavigationUtils.PopAsync(avScannerPage.Navigation, true, Modal);
                     break;

@@ -75,8 +75,8 @@ public class GeoLocationService : IGeoLocationService
     }
 
     /// <summary>
-    /// The last known fix is used at once; a fresh fix is requested only when it is too coarse or
-    /// older than FrequencySeconds.
+    /// The last known fix is used at once; a fresh fix is requested only when there is none, or it
+    /// is too coarse or older than FrequencySeconds.
     /// </summary>
     public async Task GetLocationAsync(GeolocationAccuracy accuracy = GeolocationAccuracy.Medium, int timeoutSeconds = 5000)
     {
@@ -96,6 +96,7 @@ public class GeoLocationService : IGeoLocationService
                 // GetCurrentLocationAsync logs and swallows its own errors.
                 _logging.LogEvent(AppLogLevel.Info, GetType().Name + ".GetLocationAsync Location Captured");
             }
+            else await GetCurrentLocationAsync(accuracy, timeoutSeconds);
         }
         catch (FeatureNotSupportedException fnsEx)
         {
@@ -144,8 +145,8 @@ public class GeoLocationService : IGeoLocationService
         try
         {
             Location? newLocation = null;
-            // timeoutSeconds is read as seconds, so the default of 5000 waits up to 5000 seconds.
-            var request = new GeolocationRequest(accuracy, TimeSpan.FromSeconds(timeoutSeconds));
+            // timeoutSeconds is read as milliseconds, so the default of 5000 waits up to 5 seconds.
+            var request = new GeolocationRequest(accuracy, TimeSpan.FromMilliseconds(timeoutSeconds));
             await Device.InvokeOnMainThreadAsync(async () => newLocation = await Geolocation.GetLocationAsync(request));
             // A null result leaves the previous CurrentLocation in place.
             if (newLocation is not null) CurrentLocation = newLocation;

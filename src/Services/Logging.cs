@@ -20,9 +20,9 @@ public class Logging : ILogging
 
     public void LogEvent(AppLogLevel level, string message)
     {
-        // The event is sent only at or above the configured level and never from an emulator or
-        // simulator.
-        if (_appState.GetAppLogLevel() <= level && !IsEmulatorOrSimulator())
+        // The event is sent only at or above the configured level and never from the test cloud,
+        // an emulator or a simulator.
+        if (_appState.GetAppLogLevel() <= level && !IsOnTestCloud() && !IsEmulatorOrSimulator())
         {
             Analytics.Analytics.TrackEvent($"{level}: {message}");
             // The console copy appears only when the event was also sent.
@@ -34,8 +34,8 @@ public class Logging : ILogging
     {
         if (_appState.GetAppLogLevel() <= level && !IsOnTestCloud() && !IsEmulatorOrSimulator())
         {
-            // The caller's dictionary is changed; Add throws if it already holds "InstallId".
-            dict.Add("InstallId", _appState.GetInstallId().ToString());
+            // The caller's dictionary is changed; TryAdd keeps an "InstallId" it already holds.
+            dict.TryAdd("InstallId", _appState.GetInstallId().ToString());
             Analytics.Analytics.TrackEvent($"{level}: {message}", dict);
         }
         // Unlike the overload above, the console copy is written whatever the level or device.

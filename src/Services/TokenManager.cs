@@ -85,7 +85,7 @@ public class TokenManager
         const string EmailClaimType = ClaimTypes.Name;
         // The 2048-bit key made here is replaced by the imported XML key, which must include the
         // private part for signing.
-        var csp = RSA.Create(2048);
+        using var csp = RSA.Create(2048);
         csp.FromXmlString(privateKeyXml);
         var rsaParamsPrivate = csp.ExportParameters(true);
         var rsaKeyPrivate = new RsaSecurityKey(rsaParamsPrivate);

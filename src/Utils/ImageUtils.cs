@@ -15,7 +15,8 @@ namespace CALDATO.Xamarin.Common.Utils
         {
             // Metadata is read from the untouched stream so tags survive even if the rotated copy
             // drops them.
-            var exifOrig = ImageFile.FromStream(original.GetStream());
+            using var origStream = original.GetStream();
+            var exifOrig = ImageFile.FromStream(origStream);
             var origProps = exifOrig.Properties;
             var orientationProperty = origProps.ToList().Find(p => p.Tag == ExifTag.Orientation);
 
@@ -25,9 +26,12 @@ namespace CALDATO.Xamarin.Common.Utils
             if (needsRotation)
             {
                 // Tags already present on the rotated image are kept, including its normalized
-                // orientation; only tags it lacks are copied from the original.
-                var rotatedImage = ImageFile.FromStream(original.GetStreamWithImageRotatedForExternalStorage());
+                // orientation; only tags it lacks are copied from the original, except the
+                // original's orientation, which no longer fits the rotated pixels.
+                using var rotatedStream = original.GetStreamWithImageRotatedForExternalStorage();
+                var rotatedImage = ImageFile.FromStream(rotatedStream);
                 var propSet = new System.Collections.Generic.HashSet<ExifTag>(exifOrig.Properties.Count);
+                propSet.Add(ExifTag.Orientation);
                 foreach (var prop in rotatedImage.Properties)
                     propSet.Add(prop.Tag);
                 foreach (var prop in origProps)
@@ -39,7 +43,8 @@ namespace CALDATO.Xamarin.Common.Utils
             {
                 // FileMode.Create truncates any existing file at the path.
                 await using var fileStream = File.Open(saveImagePath, FileMode.Create, FileAccess.Write);
-                await original.GetStream().CopyToAsync(fileStream);
+                await using var sourceStream = original.GetStream();
+                await sourceStream.CopyToAsync(fileStream);
             }
         }
     }

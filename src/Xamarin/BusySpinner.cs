@@ -14,28 +14,26 @@ namespace CALDATO.Xamarin.Common.Xamarin {
 		}
 
 		protected override Task TurnOnAsync () {
-			if (this.PushAction != null)
-				Device.BeginInvokeOnMainThread (() => {
-					this.PushAction?.Invoke ();
-					// Scale 1.5 and height 42 show the spinner. Setting both to zero on turn-off
-					// collapses it so it takes no space.
-					this.WaitIndicator.Scale = 1.5;
-					this.WaitIndicator.IsRunning = true;
-					this.WaitIndicator.HeightRequest = 42;
-				});
+			Device.BeginInvokeOnMainThread (() => {
+				this.PushAction?.Invoke ();
+				// Scale 1.5 and height 42 show the spinner. Setting both to zero on turn-off
+				// collapses it so it takes no space.
+				this.WaitIndicator.Scale = 1.5;
+				this.WaitIndicator.IsRunning = true;
+				this.WaitIndicator.HeightRequest = 42;
+			});
 
 			// Returns at once, because the UI change is only queued on the main thread.
 			return Task.CompletedTask;
 		}
 
 		protected override Task TurnOffAsync () {
-			if (this.PopAction != null)
-				Device.BeginInvokeOnMainThread (() => {
-					this.PopAction?.Invoke ();
-					this.WaitIndicator.Scale = 0;
-					this.WaitIndicator.IsRunning = false;
-					this.WaitIndicator.HeightRequest = 0;
-				});
+			Device.BeginInvokeOnMainThread (() => {
+				this.PopAction?.Invoke ();
+				this.WaitIndicator.Scale = 0;
+				this.WaitIndicator.IsRunning = false;
+				this.WaitIndicator.HeightRequest = 0;
+			});
 
 			return Task.CompletedTask;
 		}

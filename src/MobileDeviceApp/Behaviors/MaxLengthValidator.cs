@@ -24,7 +24,7 @@ namespace MobileDeviceApp.Behaviors {
 			// Setting Text here raises TextChanged again, and the shorter text then passes the
 			// check, so this stops after one round. With MaxLength at its default of 0, any typed
 			// text is cleared.
-			if (e.NewTextValue.Length > 0 && e.NewTextValue.Length > this.MaxLength)
+			if (e.NewTextValue?.Length > 0 && e.NewTextValue.Length > this.MaxLength)
 				((InputView) sender).Text = e.NewTextValue.Substring (0, this.MaxLength);
 		}
 
