@@ -65,7 +65,7 @@ namespace CALDATO.Xamarin.Common.Utils
 
                 // response is non-null here: awaiting Task.Run rethrows anything the send threw,
                 // so a failed send never gets this far.
-                if (response.Errors?.Length > 0) 
+                if (response.HasErrors())
                     Console.Write("Mutation Error: " + GraphQLUtil.FirstErrorMessage(response));
 
                 return response;
@@ -161,7 +161,7 @@ namespace CALDATO.Xamarin.Common.Utils
                     }
                 }, cancellationToken);
 
-                if (response.Errors?.Length > 0) 
+                if (response.HasErrors())
                     Console.Write("Query Error: " + GraphQLUtil.FirstErrorMessage(response));
 
                 return response;
