@@ -40,6 +40,13 @@ public class LocationTests
         Assert.Equal((52.52, 13.40), (location.Latitude, location.Longitude));
         Assert.Same(location, _service.CurrentLocation);
         Assert.Equal("Berlin, Berlin State", await _service.GetLocationName(location));
+
+        // With no fix to be had, the request gives up after its timeout, given in milliseconds.
+        StandInDevice.Position = null;
+        var lost = _service.GetCurrentLocationAsync(timeoutSeconds: 300);
+        Assert.Same(lost, await Task.WhenAny(lost, Task.Delay(10000)));
+        Assert.Null(await lost);
+        Assert.Same(location, _service.CurrentLocation);
     }
 
     [Fact]

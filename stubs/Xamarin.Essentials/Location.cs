@@ -69,8 +69,9 @@ namespace Xamarin.Essentials
             return Task.FromResult(Copy(StandInDevice.LastKnownPosition));
         }
 
-        /// <summary>A fresh fix, taken now; it becomes the last known one.</summary>
-        public static Task<Location> GetLocationAsync(GeolocationRequest request)
+        /// <summary>A fresh fix, taken now; it becomes the last known one. A device with no position
+        /// keeps looking until the request's timeout, then answers null.</summary>
+        public static async Task<Location> GetLocationAsync(GeolocationRequest request)
         {
             EnsureAllowed();
             StandInDevice.LocationRequests++;
@@ -80,7 +81,8 @@ namespace Xamarin.Essentials
                 fix.Timestamp = DateTimeOffset.UtcNow;
                 StandInDevice.LastKnownPosition = Copy(fix);
             }
-            return Task.FromResult(fix);
+            else await Task.Delay(request.Timeout);
+            return fix;
         }
 
         private static void EnsureAllowed()
